@@ -8,6 +8,7 @@ using System.Runtime.InteropServices;
 using System.Security;
 using System.Xml.Serialization;
 using WinusbDevice;
+using ah = std.NarrowString;
 
 namespace WinusbDevice
 {
