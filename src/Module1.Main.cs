@@ -121,6 +121,9 @@ static partial class Module1
                 case 5:
                     VRWriteEEPROMhwVersion(usbDevice, fwVersion, "", devString);
                     break;
+                case 6:
+                    VRWriteEEPROMfreqOffsets(usbDevice, fwVersion, devString);
+                    break;
                 case 8:
                     if (VRReadEEPROMserialNumber(usbDevice))
                     {

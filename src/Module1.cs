@@ -1497,6 +1497,67 @@ static partial class Module1
     }
 
     /// <summary>
+    /// Writes the two frequency offsets that VRReadEEPROMfreqOffsets reads: two Int32 values in the
+    /// machine's byte order, 8 bytes at 0x4020 in one transfer. Non-numeric input, or a value
+    /// outside Int32, throws. The catch relocks the EEPROM and nothing is written.
+    /// </summary>
+    internal static bool VRWriteEEPROMfreqOffsets(WinusbDevice.CWinUsbDevice usbDevice, byte[] fwVersion, string devString)
+    {
+        bool ok = false;
+        bool unlocked = false;
+        byte[] offsets = new byte[8];
+        try
+        {
+            if (fwVersion[0] > 1 || devString != "FDMS1")
+            {
+                unlocked = UnlockEepromForWrite(usbDevice);
+                if (!unlocked)
+                {
+                    Console.WriteLine("\tError unlocking eeprom");
+                    return false;
+                }
+            }
+            usbDevice.m_ctrlEndPont.SetRequestCode(0xA2);
+            usbDevice.m_ctrlEndPont.SetValue(0x4020);
+            usbDevice.m_ctrlEndPont.SetIndex(0x151);
+            usbDevice.m_ctrlEndPont.SetDirection(0);
+            Array.Clear(offsets, 0, offsets.Length);
+            Console.WriteLine("Insert EEPROM frequency offset n°1.................\t");
+            Console.Write("\t");
+            BitConverter.GetBytes(Convert.ToInt32(Console.ReadLine())).CopyTo(offsets, 0);
+            Console.WriteLine("Insert EEPROM frequency offset n°2.................\t");
+            Console.Write("\t");
+            BitConverter.GetBytes(Convert.ToInt32(Console.ReadLine())).CopyTo(offsets, 4);
+            ok = usbDevice.DoControlWrite(offsets, (ushort)offsets.Length);
+            if (ok)
+            {
+                Console.WriteLine("EEPROM frequency offset writing done...........\t");
+            }
+            else
+            {
+                Console.WriteLine("EEPROM frequency offset writing failed.........\t");
+            }
+        }
+        catch (Exception ex)
+        {
+            Console.WriteLine("");
+            Console.WriteLine("VRWriteEEPROMfreqOffsets() => Exception: {0}", ex.Message);
+            Console.WriteLine("");
+            if (unlocked && !LockEepromForWrite(usbDevice))
+            {
+                Console.WriteLine("\tError locking eeprom");
+            }
+            return false;
+        }
+        if (unlocked && !LockEepromForWrite(usbDevice))
+        {
+            Console.WriteLine("\tError locking eeprom");
+            return false;
+        }
+        return ok;
+    }
+
+    /// <summary>
     /// Writes the fixed text "PSLS2_1_1" zero-padded to 128 bytes at index 0x155, address 0. It is
     /// sent as two 64-byte writes. Nothing is read from the console despite the prompt.
     /// </summary>
