@@ -1671,7 +1671,7 @@ static partial class Module1
             stream = new FileStream(FWFilePath, FileMode.Open, FileAccess.Read);
             reader = new BinaryReader(stream);
             byte[] image = new byte[fileLength + 1];
-            for (int index = 0; index < fileLength - 1; index++)
+            for (int index = 0; index < fileLength; index++)
             {
                 chunk = reader.ReadBytes(1);
                 for (int k = 0; k < chunk.Length; k++)
@@ -1680,10 +1680,6 @@ static partial class Module1
                     count++;
                 }
             }
-            // The loop copies fileLength - 1 bytes, and this increment makes count equal
-            // fileLength. An empty file leaves count at 1 and takes the ERROR branch.
-            count++;
-
             if (count != fileLength)
             {
                 Console.WriteLine("ERROR");
@@ -2184,7 +2180,7 @@ static partial class Module1
     {
         int command = -1;
         bool error = false;
-        *nCommands = 10;
+        *nCommands = 11;
         if (enableDebug)
         {
             *nCommands = 14;
@@ -3524,8 +3520,7 @@ static partial class Module1
     /// Runs eight rounds on the 16-hex-digit ID. Each round XORs the value with the key value and
     /// then rotates the 64-bit result left by four bits, since (mixed &gt;&gt; 60) | (mixed
     /// &lt;&lt; 4) is a 4-bit rotate. Input of any other length, or null, prints an error and
-    /// returns null. "X08" only sets a minimum of eight digits, so a large result prints up to
-    /// sixteen.
+    /// returns null. The result is always sixteen hex digits.
     /// </summary>
     internal static string XilinxIDencryption(string strID)
     {
@@ -3539,7 +3534,7 @@ static partial class Module1
                 ulong mixed = keyValue ^ value;
                 value = (mixed >> 60) | (mixed << 4);
             }
-            return value.ToString("X08");
+            return value.ToString("X16");
         }
         Console.WriteLine("\tError: Xilinx ID length must be 16 hex");
         return null;
