@@ -181,9 +181,9 @@ namespace WinusbDevice
 
         public string Get_DevicePath(int index)
         {
-            if (!this.m_bListInitialized)
+            if (!this.m_bListInitialized || this.m_devicesNum == 0)
             {
-                // An empty string means the list has not been built yet.
+                // An empty string means the list has not been built yet or holds no device.
                 return "";
             }
             if (index < 0)

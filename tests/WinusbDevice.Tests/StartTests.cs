@@ -103,6 +103,9 @@ namespace WinusbDevice.Tests
             Assert.Equal(0x8087, (ushort)device.m_deviceInfo[2].m_wusbVid);
             Assert.Equal(Duo, device.Get_DevicePath(-1));
             Assert.Equal(intel, device.Get_DevicePath(9));
+            Environment.SetEnvironmentVariable("WINUSB_DEVICES", "");
+            Assert.Equal(0u, device.InitializeDevicesList());
+            Assert.Equal("", device.Get_DevicePath(0));
         }
     }
 }
