@@ -533,7 +533,8 @@ static partial class Module1
     }
 
     /// <summary>
-    /// Request 0xA9 reads two bytes. A reply of 0xCDCD is taken to mean the EEPROM is not enabled.
+    /// Request 0xA9 reads two bytes. A failed read, or a reply of 0xCDCD, is taken to mean the
+    /// EEPROM is not enabled.
     /// On success the endpoint is left set to the OUT direction with value and index 0, ready for a
     /// following write.
     /// </summary>
@@ -544,8 +545,7 @@ static partial class Module1
         usbDevice.m_ctrlEndPont.SetValue(0);
         usbDevice.m_ctrlEndPont.SetIndex(0);
         Console.Write("Check EEPROM.................................");
-        usbDevice.DoControlRead(buffer, 2);
-        if ((buffer[0] << 8 | buffer[1]) == 0xCDCD)
+        if (!usbDevice.DoControlRead(buffer, 2) || (buffer[0] << 8 | buffer[1]) == 0xCDCD)
         {
             Console.WriteLine(" ERROR: EEPROM not enabled.");
             return false;
@@ -599,7 +599,7 @@ static partial class Module1
             int left;
             if (usbDevice.m_ctrlEndPont.GetDirection() != 0)
             {
-                FileStream output = new FileStream(FWFilePath, FileMode.Open, FileAccess.Write);
+                using FileStream output = new FileStream(FWFilePath, FileMode.Open, FileAccess.Write);
                 Console.Write("...................progress reading EEPROM at");
                 top = Console.CursorTop;
                 left = Console.CursorLeft;
@@ -635,7 +635,7 @@ static partial class Module1
             }
             else
             {
-                FileStream input = new FileStream(FWFilePath, FileMode.Open, FileAccess.Read);
+                using FileStream input = new FileStream(FWFilePath, FileMode.Open, FileAccess.Read);
                 Console.Write("...................progress writing EEPROM at");
                 top = Console.CursorTop;
                 left = Console.CursorLeft;
@@ -1749,6 +1749,10 @@ static partial class Module1
             Console.WriteLine("");
             return false;
         }
+        finally
+        {
+            reader.Close();
+        }
         return ok;
     }
 
@@ -1784,29 +1788,33 @@ static partial class Module1
         Console.WriteLine("Insert SETUPDAT[1] field (one hex byte value)..................");
         Console.Write("\t");
         Array.Clear(field, 0, field.Length);
-        // The field buffer is only one byte. Input longer than two hex digits makes Hex2Bytes fail
-        // and return 0 after writing the first byte. Input that is not hex leaves the value from
-        // the previous field.
-        Hex2Bytes(Console.ReadLine(), field);
+        // The field buffer is only one byte. Input that does not give exactly one hex byte makes
+        // Hex2Bytes return other than 1, and the request is not sent.
+        failed = Hex2Bytes(Console.ReadLine(), field) != 1;
         byte request = field[0];
         Console.WriteLine("Insert SETUPDAT[2] field (one hex byte value)..................");
         Console.Write("\t");
-        Hex2Bytes(Console.ReadLine(), field);
+        failed |= Hex2Bytes(Console.ReadLine(), field) != 1;
         ushort value = field[0];
         Console.WriteLine("Insert SETUPDAT[3] field (one hex byte value)..................");
         Console.Write("\t");
-        Hex2Bytes(Console.ReadLine(), field);
+        failed |= Hex2Bytes(Console.ReadLine(), field) != 1;
         // Setup fields are entered low byte first. For example, SETUPDAT[2] = 34 and SETUPDAT[3] =
         // 12 give value 0x1234.
         value = (ushort)(field[0] << 8 | value);
         Console.WriteLine("Insert SETUPDAT[4] field (one hex byte value)..................");
         Console.Write("\t");
-        Hex2Bytes(Console.ReadLine(), field);
+        failed |= Hex2Bytes(Console.ReadLine(), field) != 1;
         ushort index = field[0];
         Console.WriteLine("Insert SETUPDAT[5] field (one hex byte value)..................");
         Console.Write("\t");
-        Hex2Bytes(Console.ReadLine(), field);
+        failed |= Hex2Bytes(Console.ReadLine(), field) != 1;
         index = (ushort)(field[0] << 8 | index);
+        if (failed)
+        {
+            Console.WriteLine("VRrequest transfert failed.........................");
+            return false;
+        }
         usbDevice.m_ctrlEndPont.SetRequestCode(request);
         usbDevice.m_ctrlEndPont.SetValue(value);
         usbDevice.m_ctrlEndPont.SetIndex(index);
@@ -1852,9 +1860,7 @@ static partial class Module1
         {
             Console.WriteLine("Insert length field (one unsigend short value)..................");
             Console.Write("\t");
-            // The length is parsed as Int16 before the cast. Input above 32767 throws, and a
-            // negative number wraps to a large unsigned length.
-            ushort length = (ushort)Convert.ToInt16(Console.ReadLine());
+            ushort length = Convert.ToUInt16(Console.ReadLine());
             byte[] received = new byte[length];
             Array.Clear(received, 0, received.Length);
             int blockCount = received.Length / block.Length;
@@ -2613,7 +2619,7 @@ static partial class Module1
         {
             return false;
         }
-        BinaryWriter writer = new BinaryWriter(new FileStream(string.Concat(FWFilePath, "RdM25PE16.dat"), FileMode.Create));
+        using BinaryWriter writer = new BinaryWriter(new FileStream(string.Concat(FWFilePath, "RdM25PE16.dat"), FileMode.Create));
         Console.WriteLine("TestReadM25PE16");
         Console.WriteLine("Read to File RdM25PE16.dat");
         Console.WriteLine("Enable mem");
@@ -3002,7 +3008,7 @@ static partial class Module1
         byte[] writtenData = new byte[1048576];
         string readName = string.Concat(filePath, "RdM25PE16.dat");
         string writtenName = string.Concat(filePath, "WrM25PE16.dat");
-        FileStream readFile = new FileStream(readName, FileMode.Open, FileAccess.Read);
+        using FileStream readFile = new FileStream(readName, FileMode.Open, FileAccess.Read);
         FileStream writtenFile = new FileStream(writtenName, FileMode.Open, FileAccess.Read);
         bool equal = true;
         try
@@ -3322,8 +3328,7 @@ static partial class Module1
         else
         {
             // On non-duo hardware the word travels entirely in value and index, and the device
-            // answers with a one-byte echo. Any reply other than 0xF2 ends the method, returning
-            // the transfer status rather than false.
+            // answers with a one-byte echo. Any reply other than 0xF2 ends the method with false.
             usbDevice.m_ctrlEndPont.SetRequestCode(0xF2);
             usbDevice.m_ctrlEndPont.SetValue((ushort)low);
             usbDevice.m_ctrlEndPont.SetIndex((ushort)(low >> 16));
@@ -3331,7 +3336,7 @@ static partial class Module1
             bool sent = usbDevice.DoControlRead(buffer, (ushort)buffer.Length);
             if (!sent || buffer[0] != 0xF2)
             {
-                return sent;
+                return false;
             }
             usbDevice.m_ctrlEndPont.SetRequestCode(0xF2);
             usbDevice.m_ctrlEndPont.SetValue((ushort)high);
@@ -3340,7 +3345,7 @@ static partial class Module1
             ok = usbDevice.DoControlRead(buffer, (ushort)buffer.Length);
             if (!ok || buffer[0] != 0xF2)
             {
-                return ok;
+                return false;
             }
         }
         if (ok)
@@ -3397,13 +3402,13 @@ static partial class Module1
             ok = usbDevice.DoControlRead(buffer, 1);
             if (!ok || buffer[0] != 0xF2)
             {
-                return ok;
+                return false;
             }
             // The non-duo path expects two consecutive 0xF2 echoes before the 4-byte 0xFB read.
             ok = usbDevice.DoControlRead(buffer, 1);
             if (!ok || buffer[0] != 0xF2)
             {
-                return ok;
+                return false;
             }
             usbDevice.m_ctrlEndPont.SetRequestCode(0xFB);
             usbDevice.m_ctrlEndPont.SetValue(0);
@@ -3505,7 +3510,7 @@ static partial class Module1
             ok = usbDevice.DoControlRead(buffer, 1);
             if (!ok || buffer[0] != 0xF2)
             {
-                return ok;
+                return false;
             }
         }
         if (ok)
